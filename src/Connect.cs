@@ -43,7 +43,7 @@ namespace AddTryCatch
 			{
 				object[] contextGUIDS = new object[] { };
 				Commands commands = applicationObject.Commands;
-				_CommandBars commandBars = applicationObject.CommandBars;
+				_CommandBars commandBars = (_CommandBars)applicationObject.CommandBars;
 				try
 				{
 					Command command = commands.AddNamedCommand(addInInstance, "AddTryCatch", "AddTryCatch", "Adds Try/Catch block inside method", true, 98, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported+(int)vsCommandStatus.vsCommandStatusEnabled);
