@@ -46,7 +46,7 @@ namespace AddTryCatch
 				_CommandBars commandBars = (_CommandBars)applicationObject.CommandBars;
 				try
 				{
-					Command command = commands.AddNamedCommand(addInInstance, "AddTryCatch", "AddTryCatch", "Adds Try/Catch block inside method", true, 98, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported+(int)vsCommandStatus.vsCommandStatusEnabled);
+					command = commands.AddNamedCommand(addInInstance, "AddTryCatch", "AddTryCatch", "Adds Try/Catch block inside method", true, 98, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported+(int)vsCommandStatus.vsCommandStatusEnabled);
 
 					// Add a control for the command to the tools menu.
 					Microsoft.Office.Core.CommandBar commandBar = (Microsoft.Office.Core.CommandBar)commandBars["Tools"];
