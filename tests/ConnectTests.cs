@@ -128,18 +128,17 @@ namespace Shop
 		public void SaysSoWhenTheMethodHasTryCatchAlready()
 		{
 			Dte dte = new Dte { Open = new Doc("Cart.cs", Cart, 19) };
-			string shown = null;
+			bool shown = false;
 			Timer timer = new Timer { Interval = 200 };
 			timer.Tick += (s, e) =>
 			{
 				timer.Stop();
-				Form box = Application.OpenForms[0];
-				shown = box.GetType().Name;
-				box.Close();
+				shown = true;
+				Application.OpenForms[0].Close();
 			};
 			timer.Start();
 			Assert.True(Run(dte));
-			Assert.NotNull(shown);
+			Assert.True(shown);
 			Assert.Equal(Cart, dte.Open.Text);
 		}
 

@@ -86,7 +86,11 @@ namespace VisualStudio
 		public void MoveToLineAndOffset(int line, int offset) => Pos = doc.At(line, offset);
 		public string GetLines(int start, int exclusiveEnd) => doc.Text.Substring(doc.Start(start), doc.Start(exclusiveEnd) - doc.Start(start));
 		public void Insert(string text) => doc.Replace(Pos, Pos, text, this);
-		public void LineDown(int count) => Pos = doc.At(Line + count, Pos - doc.Start(Line) + 1);
+		public void LineDown(int count)
+		{
+			int line = Line;
+			Pos = doc.At(line + count, Pos - doc.Start(line) + 1);
+		}
 	}
 
 	/// <summary>The model behind TextSelection: the text from top to bottom, the caret at the bottom.</summary>
