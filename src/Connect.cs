@@ -203,7 +203,7 @@ namespace AddTryCatch
 
 		private void SearchForFunctionInCurrentWindow()
 		{
-			ProjectItem pi = applicationObject.ActiveWindow.ProjectItem;
+			ProjectItem pi = applicationObject.ActiveDocument.ProjectItem;
 			FileCodeModel fc = pi.FileCodeModel;
 			// Files without a code model leave SearchDone false, so the command makes no change.
 			if (fc != null)

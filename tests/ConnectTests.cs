@@ -115,11 +115,12 @@ namespace Shop
 		}
 
 		[Theory]
-		[InlineData("Cart.cs", "")]
-		[InlineData("Service.asmx.cs", "\t\t[WebMethod]\n")]
-		public void WrapsTheBodyOfTheMethodUnderTheCaret(string name, string attribute)
+		[InlineData("Cart.cs", "", false)]
+		[InlineData("Cart.cs", "", true)]
+		[InlineData("Service.asmx.cs", "\t\t[WebMethod]\n", false)]
+		public void WrapsTheBodyOfTheMethodUnderTheCaret(string name, string attribute, bool toolWindowActive)
 		{
-			Dte dte = new Dte { Open = new Doc(name, Cart.Replace("\t\tpublic void", attribute + "\t\tpublic void"), 10) };
+			Dte dte = new Dte { Open = new Doc(name, Cart.Replace("\t\tpublic void", attribute + "\t\tpublic void"), 10), ToolWindowActive = toolWindowActive };
 			Assert.True(Run(dte));
 			Assert.Equal(Wrapped.Replace("\t\tpublic void", attribute + "\t\tpublic void"), dte.Open.Text);
 		}

@@ -46,11 +46,13 @@ namespace VisualStudio
 		public readonly List<Cmd> Added = new List<Cmd>();
 		public readonly _CommandBars Bars = new _CommandBars { ["Tools"] = new CommandBar() };
 		public Doc Open;
+		/// <summary>A tool window, such as the Solution Explorer, is the active window instead of Open's.</summary>
+		public bool ToolWindowActive;
 
 		public Commands Commands => Fwd.Of<Commands>(this);
 		public object CommandBars => Bars;
 		public Document ActiveDocument => Open == null ? null : Fwd.Of<Document>(Open);
-		public Window ActiveWindow => Fwd.Of<Window>(Open);
+		public Window ActiveWindow => Fwd.Of<Window>(ToolWindowActive ? (object)new ToolWindow() : Open);
 		public string[] Tools => Bars["Tools"].Controls.Select(c => c.Caption).ToArray();
 
 		/// <summary>The command's full name is the add-in's ProgID, a dot and its name.</summary>
@@ -99,6 +101,12 @@ namespace VisualStudio
 			addIn.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
 			Console.WriteLine("Tools after disconnecting: " + string.Join(", ", dte.Tools));
 		}
+	}
+
+	/// <summary>The model behind a tool window's Window: it shows no project item.</summary>
+	public class ToolWindow
+	{
+		public ProjectItem ProjectItem => null;
 	}
 
 	/// <summary>The model behind the add-in's AddIn: its ProgID is Connect's ProgId.</summary>
