@@ -49,8 +49,8 @@ namespace AddTryCatch
 					command = commands.AddNamedCommand(addInInstance, "AddTryCatch", "AddTryCatch", "Adds Try/Catch block inside method", true, 98, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported+(int)vsCommandStatus.vsCommandStatusEnabled);
 
 					// Add a control for the command to the tools menu.
-					Microsoft.Office.Core.CommandBar commandBar = (Microsoft.Office.Core.CommandBar)commandBars["Tools"];
-					Microsoft.Office.Core.CommandBarControl commandBarControl = (Microsoft.Office.Core.CommandBarControl)command.AddControl(commandBar,1);
+					Microsoft.Office.Core.CommandBar commandBar = commandBars["Tools"];
+					command.AddControl(commandBar,1);
 				}
 				catch (System.Exception)
 				{
@@ -169,7 +169,7 @@ namespace AddTryCatch
 					// puts the try header above it.
 					td.GotoLine(OneFunction.StPtr+increment,true);
 					td.Copy();
-					EditPoint Src=(EditPoint)td.TopPoint.CreateEditPoint();
+					EditPoint Src=td.TopPoint.CreateEditPoint();
 	 				Src.Insert("\t\t\ttry\n\t\t\t{\n");
 					td.Paste();
 					// The two inserted lines move every body line down by 2, and tmp plus 1
