@@ -146,10 +146,10 @@ namespace AddTryCatch
 			SearchForFunctionInCurrentWindow();
 			if (OneFunction.SearchDone)
 			{
-				ep.MoveToLineAndOffset(OneFunction.StPtr, 1);
+				ep.MoveToLineAndOffset(OneFunction.StartLine, 1);
 				// GetLines excludes its end line, so the +1 takes in the closing line of the
 				// method.
-				String strData=ep.GetLines(ep.Line,OneFunction.EndPt+1);
+				String strData=ep.GetLines(ep.Line,OneFunction.EndLine+1);
 				// Any occurrence of the text counts, including inside other words, strings or
 				// comments. The block is added only if "try" or "catch(" is absent.
 				int pos = strData.IndexOf("try");
@@ -167,17 +167,17 @@ namespace AddTryCatch
 						increment=2;
 					// The true argument selects the first body line; inserting at its top point
 					// puts the try header above it.
-					td.GotoLine(OneFunction.StPtr+increment,true);
+					td.GotoLine(OneFunction.StartLine+increment,true);
 					td.Copy();
 					EditPoint Src=td.TopPoint.CreateEditPoint();
 	 				Src.Insert("\t\t\ttry\n\t\t\t{\n");
 					td.Paste();
 					// The two inserted lines move every body line down by 2, and tmp plus 1
-					// accounts for that. With StPtr 10, increment 2 and EndPt 20, the loop runs 8
+					// accounts for that. With StartLine 10, increment 2 and EndLine 20, the loop runs 8
 					// times over lines 14 to 21. These were lines 12 to 19, the body before the
 					// closing brace.
-					int tmp=OneFunction.StPtr+increment+1;
-					for(int i=1;i<=OneFunction.EndPt-(OneFunction.StPtr+increment);i++)
+					int tmp=OneFunction.StartLine+increment+1;
+					for(int i=1;i<=OneFunction.EndLine-(OneFunction.StartLine+increment);i++)
 					{
 						td.GotoLine(tmp+i,true);
 						// Blank lines are left alone so indenting does not add trailing
@@ -191,7 +191,7 @@ namespace AddTryCatch
 					}
 					// Src starts just after the inserted header and moves down by the body length
 					// to the closing brace. The handler goes in above that brace.
-					Src.LineDown(OneFunction.EndPt-(OneFunction.StPtr+increment));
+					Src.LineDown(OneFunction.EndLine-(OneFunction.StartLine+increment));
 					Src.Insert("\t\t\t}\n\t\t\tcatch(Exception ex)\n\t\t\t{\n\t\t\t\tthrow ex;\n\t\t\t}\n\t\t\tfinally\n\t\t\t{\n\t\t\t}\n");
 				}
 				else
@@ -222,13 +222,13 @@ namespace AddTryCatch
  				if (elt.Kind == vsCMElement.vsCMElementFunction)
 				{
 					OneFunction.FuncName = elt.Name;
-					OneFunction.StPtr = elt.StartPoint.Line;
-					OneFunction.EndPt = elt.EndPoint.Line;
+					OneFunction.StartLine = elt.StartPoint.Line;
+					OneFunction.EndLine = elt.EndPoint.Line;
 
  					// The first function in document order whose line range holds the caret line
- 					// wins. If none does, StPtr and EndPt keep the last function seen and
+ 					// wins. If none does, StartLine and EndLine keep the last function seen and
  					// SearchDone stays false.
- 					if (OneFunction.CaretPos >= OneFunction.StPtr && OneFunction.CaretPos <= OneFunction.EndPt)
+ 					if (OneFunction.CaretPos >= OneFunction.StartLine && OneFunction.CaretPos <= OneFunction.EndLine)
 					{
 						OneFunction.SearchDone = true;
 						return;
@@ -270,8 +270,8 @@ namespace AddTryCatch
 		struct SFunction
 		{
 			public string FuncName;
-			public int StPtr;
-			public int EndPt;
+			public int StartLine;
+			public int EndLine;
 			public int CaretPos;
 			public bool SearchDone;
             	}
