@@ -152,12 +152,12 @@ namespace AddTryCatch
 				String strData=ep.GetLines(ep.Line,OneFunction.EndLine+1);
 				// Any occurrence of the text counts, including inside other words, strings or
 				// comments. The block is added only if "try" or "catch(" is absent.
-				int pos = strData.IndexOf("try");
-				int pos1 = strData.IndexOf("catch(");
+				int tryPos = strData.IndexOf("try");
+				int catchPos = strData.IndexOf("catch(");
 				int increment=2;
 			
 
-				if(pos == -1 || pos1 ==-1)
+				if(tryPos == -1 || catchPos ==-1)
 				{
 					TextSelection td=(TextSelection)applicationObject.ActiveDocument.Selection;
 					//Exception For .asmx.cs 
