@@ -143,7 +143,7 @@ namespace AddTryCatch
 			EditPoint ep=ts.ActivePoint.CreateEditPoint();
 			OneFunction.CaretPos = ep.Line;
 			OneFunction.SearchDone = false;
-			SearchForFunctionInCurrentWindow();
+			SearchForFunctionInActiveDocument();
 			if (OneFunction.SearchDone)
 			{
 				ep.MoveToLineAndOffset(OneFunction.StartLine, 1);
@@ -201,7 +201,7 @@ namespace AddTryCatch
 		     }
 		}
 
-		private void SearchForFunctionInCurrentWindow()
+		private void SearchForFunctionInActiveDocument()
 		{
 			ProjectItem pi = applicationObject.ActiveDocument.ProjectItem;
 			FileCodeModel fc = pi.FileCodeModel;
