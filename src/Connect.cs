@@ -172,14 +172,14 @@ namespace AddTryCatch
 					EditPoint Src=td.TopPoint.CreateEditPoint();
 	 				Src.Insert("\t\t\ttry\n\t\t\t{\n");
 					td.Paste();
-					// The two inserted lines move every body line down by 2, and tmp plus 1
-					// accounts for that. With StartLine 10, increment 2 and EndLine 20, the loop runs 8
+					// The two inserted lines move every body line down by 2, to just below braceLine,
+					// the inserted opening brace. With StartLine 10, increment 2 and EndLine 20, the loop runs 8
 					// times over lines 14 to 21. These were lines 12 to 19, the body before the
 					// closing brace.
-					int tmp=OneFunction.StartLine+increment+1;
+					int braceLine=OneFunction.StartLine+increment+1;
 					for(int i=1;i<=OneFunction.EndLine-(OneFunction.StartLine+increment);i++)
 					{
-						td.GotoLine(tmp+i,true);
+						td.GotoLine(braceLine+i,true);
 						// Blank lines are left alone so indenting does not add trailing
 						// whitespace.
 						if (td.Text.Equals(""))
