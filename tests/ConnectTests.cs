@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The add-in's jobs, run through the Visual Studio stand-in as its start joins them.</summary>
+	/// <summary>What the add-in does, run through the Visual Studio stand-in as its start runs it.</summary>
 	public class ConnectTests
 	{
 		private const string Cart = @"using System;
